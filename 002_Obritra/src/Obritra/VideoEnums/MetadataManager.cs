@@ -5,7 +5,6 @@ using System.Runtime.Versioning;
 using System.Security.Policy;
 using System.Text.Json.Serialization;
 using TagLib;
-using static Android.Content.ClipData;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace Obritra.VideoEnums

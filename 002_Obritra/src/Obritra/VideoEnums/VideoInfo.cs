@@ -9,7 +9,6 @@ namespace Obritra.VideoEnums
     using System.Text.Json;
     using System.Text.Json.Serialization;
     using System.Text.RegularExpressions;
-    using TagLib.Mpeg4;
 
     public class VideoInfo
     {
@@ -187,6 +186,12 @@ namespace Obritra.VideoEnums
             // instead of being written as null.
             fr.DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull;
             fr.Converters.Add(new IgnoreEmptyStringConverter());
+            // The converter can leave out only the value of an empty string, not its name, which
+            // broke the JSON; the resolver leaves out the whole property.
+            fr.TypeInfoResolver = new System.Text.Json.Serialization.Metadata.DefaultJsonTypeInfoResolver
+            {
+                Modifiers = { ti => { foreach (var p in ti.Properties) if (p.PropertyType == typeof(string)) p.ShouldSerialize = (_, v) => !string.IsNullOrEmpty((string)v); } }
+            };
            
             return JsonSerializer.Serialize<VideoInfo>(this, fr);
         }
