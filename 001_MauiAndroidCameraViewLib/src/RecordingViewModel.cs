@@ -89,7 +89,7 @@ public class RecordingViewModel : INotifyPropertyChanged
 
             // The gun can be fired by hand only in RTC mode, while Prepared, Previewing or
             // Recording, and only with the gun Ready. Paused gives false.
-            if (_timeFromMode == Obritra.VideoEnums.TimeFromMode.RTC)
+            if (_timeFromMode == Obritra.VideoEnums.TimeFromMode.WallClockSelect)
             {
                 if (IsStartRecordingButtonEnabled || IsStopRecordingButtonEnabled)
                     {
@@ -119,12 +119,10 @@ public class RecordingViewModel : INotifyPropertyChanged
             {
                 _IsAutoStartGunButtonEnabled = false;  
             }
-            else if (_timeFromMode == Obritra.VideoEnums.TimeFromMode.RTC)
+            else if (_timeFromMode == Obritra.VideoEnums.TimeFromMode.WallClockSelect)
             {
-                if (IsStartRecordingButtonEnabled && AutoStart && AutoStartSecs > 0)
-                {
-                    _IsAutoStartGunButtonEnabled = true;
-                }
+                // Assigned both ways, so clearing AutoStart or AutoStartSecs turns it off again.
+                _IsAutoStartGunButtonEnabled = IsStartRecordingButtonEnabled && AutoStart && AutoStartSecs > 0;
             }
             else
             {
@@ -145,12 +143,9 @@ public class RecordingViewModel : INotifyPropertyChanged
             {
                 _IsAutoStartGunButtonVisible = false;
             }
-            else if (_timeFromMode == Obritra.VideoEnums.TimeFromMode.RTC)
+            else if (_timeFromMode == Obritra.VideoEnums.TimeFromMode.WallClockSelect)
             {
-                if (IsStartRecordingButtonEnabled && AutoStart && AutoStartSecs > 0 )
-                {
-                    _IsAutoStartGunButtonVisible = true;
-                }
+                _IsAutoStartGunButtonVisible = IsStartRecordingButtonEnabled && AutoStart && AutoStartSecs > 0;
             }
             else
             {
@@ -184,19 +179,19 @@ public class RecordingViewModel : INotifyPropertyChanged
             // Any value outside the five listed modes gives "Unknown mode".
             switch(TimeFromMode) 
             {
-                case Obritra.VideoEnums.TimeFromMode.VSM:
+                case Obritra.VideoEnums.TimeFromMode.FromVideoStart:
                     return "VIDEOSTART";
 
-                case Obritra.VideoEnums.TimeFromMode.GSN:
+                case Obritra.VideoEnums.TimeFromMode.FromGunSound:
                     return "GUNSOUND";
 
-                case Obritra.VideoEnums.TimeFromMode.GFL:
+                case Obritra.VideoEnums.TimeFromMode.FromGunFlash:
                     return "GUNFLASH";
 
-                case Obritra.VideoEnums.TimeFromMode.MAN:
+                case Obritra.VideoEnums.TimeFromMode.ManuallySelect:
                     return "MANUAL";
 
-                case Obritra.VideoEnums.TimeFromMode.RTC:
+                case Obritra.VideoEnums.TimeFromMode.WallClockSelect:
                     return "WALLCLOCK";
 
                 default:

@@ -1,6 +1,4 @@
-using AndroidX.Camera.Core;
 using AndroidX.Core.App;
-using Java.Util.Concurrent;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.Controls;
@@ -428,6 +426,7 @@ public class VideoKapture : IDisposable, IVideoKapture
 
                         // Create a surface from the texture
                         previewSurface = new Android.Views.Surface(surfaceTexture);
+                        _cameraPreview.Surface = previewSurface;
 
                         // Start preview session using CameraX with the same width and height used for preparation
                         await _videoRecorderService.StartPreviewSessionAsync(previewSurface, _screenWidth, _screenHeight);
@@ -613,16 +612,16 @@ public class VideoKapture : IDisposable, IVideoKapture
             // the VideoInfo defaults.
             switch (vi.TimeFrom)
             {
-                case Obritra.VideoEnums.TimeFromMode.GFL:
-                    vi.DetectMode = Obritra.VideoEnums.VideoDetectMode.NONAUDIOCOMPUTEDGUN;
+                case Obritra.VideoEnums.TimeFromMode.FromGunFlash:
+                    vi.DetectMode = Obritra.VideoEnums.VideoDetectMode.FromFlash;
                     break;
 
-                case Obritra.VideoEnums.TimeFromMode.RTC:
+                case Obritra.VideoEnums.TimeFromMode.WallClockSelect:
                     vi.GunTime = this.ViewModel.GunDateTime;
                     break;
 
-                case Obritra.VideoEnums.TimeFromMode.VSM:
-                case Obritra.VideoEnums.TimeFromMode.GSN:
+                case Obritra.VideoEnums.TimeFromMode.FromVideoStart:
+                case Obritra.VideoEnums.TimeFromMode.FromGunSound:
                     break;
             }
 

@@ -3,7 +3,7 @@ using System.Text.Json;
 using Obritra.VideoEnums;
 using Xunit;
 
-namespace MauiAndroidCameraViewLib.Tests;
+namespace Obritra.VideoEnums.Tests;
 
 public class VideoEnumsTests
 {

@@ -1,6 +1,5 @@
 using Android.Graphics;
 using Android.Views;
-using Java.Util.Concurrent.Atomic;
 using Microsoft.Maui.Handlers;
 using Microsoft.Maui.Platform;
 using System.Diagnostics;
@@ -11,7 +10,7 @@ namespace MauiAndroidCameraViewLib.Platforms.Android
     {
         public static PropertyMapper<CameraPreviewView, CameraPreviewHandler> Mapper = new(ViewMapper)
         {
-            { nameof(CameraPreviewView.Surface), MapSurface }
+            [nameof(CameraPreviewView.Surface)] = MapSurface
         };
 
         public static CommandMapper<CameraPreviewView, CameraPreviewHandler> CommandMapper = new(ViewCommandMapper);
