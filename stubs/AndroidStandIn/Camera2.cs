@@ -41,7 +41,7 @@ public class CameraManager : Java.Lang.Object
 
     public void OpenCamera(string cameraId, CameraDevice.StateCallback callback, Handler? handler)
     {
-        GetCameraCharacteristics(cameraId);
+        GetCameraCharacteristics(cameraId); // throws for an unknown id, as Android does
         var device = new CameraDevice();
         Task.Run(() => callback.OnOpened(device));
     }

@@ -190,7 +190,14 @@ namespace Obritra.VideoEnums
             // broke the JSON; the resolver leaves out the whole property.
             fr.TypeInfoResolver = new System.Text.Json.Serialization.Metadata.DefaultJsonTypeInfoResolver
             {
-                Modifiers = { ti => { foreach (var p in ti.Properties) if (p.PropertyType == typeof(string)) p.ShouldSerialize = (_, v) => !string.IsNullOrEmpty((string)v); } }
+                Modifiers =
+                {
+                    typeInfo =>
+                    {
+                        foreach (var property in typeInfo.Properties.Where(p => p.PropertyType == typeof(string)))
+                            property.ShouldSerialize = (_, value) => !string.IsNullOrEmpty((string?)value);
+                    }
+                }
             };
            
             return JsonSerializer.Serialize<VideoInfo>(this, fr);
