@@ -36,20 +36,26 @@ public class AndroidVideoRecorderService : IVideoRecorderService, IDisposable
 
     /// <summary>
     /// Opens the back camera once. A call made while it is opening waits for the same opening,
-    /// since a second open of one camera would disconnect the first.
+    /// since a second open of one camera would disconnect the first. A camera that opens after
+    /// a cleanup is closed again.
     /// </summary>
     public async Task InitializeAsync()
     {
-        _cameraOpening ??= OpenBackCamera();
+        var opening = _cameraOpening ??= OpenBackCamera();
+        CameraDevice camera;
         try
         {
-            _camera = await _cameraOpening;
+            camera = await opening;
         }
         catch
         {
             _cameraOpening = null;
             throw;
         }
+        if (opening == _cameraOpening)
+            _camera = camera;
+        else
+            camera.Close();
     }
 
     Task<CameraDevice> OpenBackCamera()
