@@ -42,20 +42,19 @@ public class AndroidVideoRecorderService : IVideoRecorderService, IDisposable
     public async Task InitializeAsync()
     {
         var opening = _cameraOpening ??= OpenBackCamera();
-        CameraDevice camera;
         try
         {
-            camera = await opening;
+            var camera = await opening;
+            if (opening == _cameraOpening)
+                _camera = camera;
+            else
+                camera.Close();
         }
-        catch
+        catch when (opening == _cameraOpening)
         {
             _cameraOpening = null;
             throw;
         }
-        if (opening == _cameraOpening)
-            _camera = camera;
-        else
-            camera.Close();
     }
 
     Task<CameraDevice> OpenBackCamera()
