@@ -61,7 +61,7 @@ public class VideoEnumsTests
     }
 
     [Fact]
-    public void HasMetaInfo_RejectsEmptyFilenameAndOutOfRangeTimeFrom()
+    public void HasMetaInfo_RejectsEmptyFilenameOutOfRangeTimeFromAndTextThatIsNotJson()
     {
         Assert.True(Good().HasMetaInfo());
         Assert.False(new VideoInfo { Filename = "" }.HasMetaInfo());
@@ -69,6 +69,8 @@ public class VideoEnumsTests
         Assert.False(Good((TimeFromMode)(-1)).HasMetaInfo());
         Assert.False(VideoInfo.HasMetaIfo("{\"Filename\":\"a.mp4\",\"TimeFrom\":7}"));
         Assert.True(VideoInfo.HasMetaIfo("{\"Filename\":\"a.mp4\",\"TimeFrom\":1}"));
+        Assert.False(VideoInfo.HasMetaIfo("{ not json }"));
+        Assert.False(VideoInfo.HasMetaIfo(null!));
     }
 
     [Fact]

@@ -95,7 +95,16 @@ namespace Obritra.VideoEnums
             // Attempt to deserialize the string.
             // We use JsonSerializer.Deserialize, but we don't need to throw the final object away;
             // we use its result for the validation.
-            VideoInfo vI = JsonSerializer.Deserialize<VideoInfo>(jsonString);
+            VideoInfo vI;
+            try
+            {
+                vI = JsonSerializer.Deserialize<VideoInfo>(jsonString);
+            }
+            catch (Exception ex) when (ex is JsonException || ex is ArgumentNullException)
+            {
+                // Null or text that is not JSON holds no meta information.
+                return false;
+            }
 
             // Check if deserialization was successful AND if the validation method returns true
             hasMeta = vI != null && vI.HasMetaInfo();
