@@ -19,6 +19,11 @@ public class VideoKapture : IDisposable, IVideoKapture
     /// </summary>
     private const int TaskDelayUnit = 250;
 
+    /// <summary>
+    /// Polls made for one requested permission before it is taken as denied, one minute in all.
+    /// </summary>
+    private const int MaxPermissionPolls = 240;
+
     string _filename = "";
     public string Filename { get => _filename; set => _filename = value; }
 
@@ -251,7 +256,7 @@ public class VideoKapture : IDisposable, IVideoKapture
                     else if (permission == Android.Manifest.Permission.AccessFineLocation)
                         status = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
                     else if (permission == Android.Manifest.Permission.AccessCoarseLocation)
-                        status = await Permissions.CheckStatusAsync<Permissions.LocationAlways>();
+                        status = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
                     else if (permission == Android.Manifest.Permission.ReadExternalStorage)
                         status = await Permissions.CheckStatusAsync<Permissions.StorageRead>();
                     else if (permission == Android.Manifest.Permission.WriteExternalStorage)
@@ -288,10 +293,11 @@ public class VideoKapture : IDisposable, IVideoKapture
                         // where the OS handoff had failed
                         // and permission is still denied.
                         //
-                        // Loop and check permission until it is granted
+                        // Loop and check permission until it is granted, or until the wait
+                        // runs out because the user denied it
+                        int polls = 0;
                         do
                         {
-                            // The loop only ends once the permission reports Granted.
                             await Task.Delay(TaskDelayUnit);
                             if (permission == Android.Manifest.Permission.Camera)
                                 status = await Permissions.CheckStatusAsync<Permissions.Camera>();
@@ -300,14 +306,14 @@ public class VideoKapture : IDisposable, IVideoKapture
                             else if (permission == Android.Manifest.Permission.AccessFineLocation)
                                 status = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
                             else if (permission == Android.Manifest.Permission.AccessCoarseLocation)
-                                status = await Permissions.CheckStatusAsync<Permissions.LocationAlways>();
+                                status = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
                             else if (permission == Android.Manifest.Permission.ReadExternalStorage)
                                 status = await Permissions.CheckStatusAsync<Permissions.StorageRead>();
                             else if (permission == Android.Manifest.Permission.WriteExternalStorage)
                                 status = await Permissions.CheckStatusAsync<Permissions.StorageWrite>();
 
                         }
-                        while (status != PermissionStatus.Granted);
+                        while (status != PermissionStatus.Granted && ++polls < MaxPermissionPolls);
                         await Task.Delay(1000);
                     }
                 }
@@ -600,7 +606,8 @@ public class VideoKapture : IDisposable, IVideoKapture
 
             // this is added here after constructing metadata copy, rather than being 
             // written when camera starts.
-            string baseFilename = Filename + ".mp4";
+            // The name of the file actually saved, which GetReady trimmed and gave one .mp4.
+            string baseFilename = Path.GetFileName(VideoFilePath);
             VideoInfo vi = new VideoInfo()
             {
                 Filename = baseFilename ?? "",
