@@ -637,8 +637,9 @@ public class VideoKapture : IDisposable, IVideoKapture
             // Write to file
             try
             {
-                // Any metadata failure is swallowed, so stopping still returns the start time.
-                MetadataManager.WriteJsonComment(VideoFilePath, json);
+                // A failed write is shown, and stopping still returns the start time.
+                if (!MetadataManager.WriteJsonComment(VideoFilePath, json))
+                    ShowMessage($"Error writing video metadata to {VideoFilePath}");
 
                 await Task.Delay(500);
                 // test the reading
