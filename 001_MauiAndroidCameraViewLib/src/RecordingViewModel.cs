@@ -87,8 +87,8 @@ public class RecordingViewModel : INotifyPropertyChanged
                 return false;
             }
 
-            // The gun can be fired by hand only in RTC mode, while Prepared, Previewing or
-            // Recording, and only with the gun Ready. Paused gives false.
+            // The gun can be fired by hand only in WallClockSelect mode, while Prepared, Previewing
+            // or Recording, and only with the gun Ready. Paused gives false.
             if (_timeFromMode == Obritra.VideoEnums.TimeFromMode.WallClockSelect)
             {
                 if (IsStartRecordingButtonEnabled || IsStopRecordingButtonEnabled)

@@ -615,8 +615,8 @@ public class VideoKapture : IDisposable, IVideoKapture
                 VideoStart = VideoStart,
                 TimeFrom = this.ViewModel.TimeFromMode
             };
-            // GFL sets a detection mode and RTC records the fired gun time. VSM, GSN and MAN keep
-            // the VideoInfo defaults.
+            // FromGunFlash sets a detection mode and WallClockSelect records the fired gun time.
+            // FromVideoStart, FromGunSound and ManuallySelect keep the VideoInfo defaults.
             switch (vi.TimeFrom)
             {
                 case Obritra.VideoEnums.TimeFromMode.FromGunFlash:
