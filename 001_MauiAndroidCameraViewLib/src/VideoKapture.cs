@@ -522,7 +522,7 @@ public class VideoKapture : IDisposable, IVideoKapture
             {
                 // One-second steps, so for example AutoStartSecs = 5 waits about 5 s. Leaving
                 // Previewing through cancel or stop ends the wait early.
-                int delay = (ViewModel.AutoStartSecs);
+                int delay = ViewModel.AutoStartSecs;
 
                 if (delay > 0)
                 {
@@ -598,7 +598,7 @@ public class VideoKapture : IDisposable, IVideoKapture
         try
         {
             // Stop recording and GET the video start DateTime
-            DateTime VideoStart = await _videoRecorderService.StopRecordingAsync();
+            DateTime videoStart = await _videoRecorderService.StopRecordingAsync();
 
             // recording service stop raises an event to change the state
 
@@ -606,13 +606,12 @@ public class VideoKapture : IDisposable, IVideoKapture
 
             // this is added here after constructing metadata copy, rather than being 
             // written when camera starts.
-            // The name of the file actually saved, which GetReady trimmed and gave one .mp4.
-            string baseFilename = Path.GetFileName(VideoFilePath);
             VideoInfo vi = new VideoInfo()
             {
-                Filename = baseFilename ?? "",
+                // The name of the file actually saved, which GetReady trimmed and gave one .mp4.
+                Filename = Path.GetFileName(VideoFilePath),
                 VideoPath = VideoFilePath,
-                VideoStart = VideoStart,
+                VideoStart = videoStart,
                 TimeFrom = this.ViewModel.TimeFromMode
             };
             // FromGunFlash sets a detection mode and WallClockSelect records the fired gun time.
@@ -651,7 +650,7 @@ public class VideoKapture : IDisposable, IVideoKapture
             }
 
             // Callers receive DateTime.MinValue when stopping fails.
-            return VideoStart;
+            return videoStart;
         }
         catch (Exception ex)
         {
