@@ -90,8 +90,6 @@ namespace Obritra.VideoEnums
         /// <returns>True if the JSON is a valid VideoInfo object and HasMetaInfo() returns true; otherwise, false.</returns>
         public static bool HasMetaIfo(string jsonString)
         {
-            bool hasMeta = false;
-
             // Attempt to deserialize the string.
             // We use JsonSerializer.Deserialize, but we don't need to throw the final object away;
             // we use its result for the validation.
@@ -107,8 +105,7 @@ namespace Obritra.VideoEnums
             }
 
             // Check if deserialization was successful AND if the validation method returns true
-            hasMeta = vI != null && vI.HasMetaInfo();
-            return hasMeta;
+            return vI != null && vI.HasMetaInfo();
         }
 
 
@@ -165,11 +162,7 @@ namespace Obritra.VideoEnums
             if (string.IsNullOrEmpty(json) || !json.StartsWith("{") || !json.EndsWith("}"))
                 return null;
 
-            VideoInfo fresh = JsonSerializer.Deserialize<VideoInfo>(json);
-
-            if (fresh != null) return fresh;
-
-            return null;
+            return JsonSerializer.Deserialize<VideoInfo>(json);
         }
 
         public string Filename { get; set; }
@@ -190,14 +183,14 @@ namespace Obritra.VideoEnums
 
         public string ToJson()
         {
-            JsonSerializerOptions fr = new JsonSerializerOptions();
+            JsonSerializerOptions options = new JsonSerializerOptions();
             // Null values such as VideoStart, GunTime and Checksum are left out of the JSON
             // instead of being written as null.
-            fr.DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull;
-            fr.Converters.Add(new IgnoreEmptyStringConverter());
+            options.DefaultIgnoreCondition = System.Text.Json.Serialization.JsonIgnoreCondition.WhenWritingNull;
+            options.Converters.Add(new IgnoreEmptyStringConverter());
             // The converter can leave out only the value of an empty string, not its name, which
             // broke the JSON; the resolver leaves out the whole property.
-            fr.TypeInfoResolver = new System.Text.Json.Serialization.Metadata.DefaultJsonTypeInfoResolver
+            options.TypeInfoResolver = new System.Text.Json.Serialization.Metadata.DefaultJsonTypeInfoResolver
             {
                 Modifiers =
                 {
@@ -209,7 +202,7 @@ namespace Obritra.VideoEnums
                 }
             };
            
-            return JsonSerializer.Serialize<VideoInfo>(this, fr);
+            return JsonSerializer.Serialize<VideoInfo>(this, options);
         }
 
         public override string ToString()
@@ -225,8 +218,7 @@ namespace Obritra.VideoEnums
                 using (var stream = new FileStream(VideoPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 using (SHA256 sha256 = SHA256.Create())
                 {
-                    byte[] hashBytes = sha256.ComputeHash(stream);
-                    Checksum = hashBytes;
+                    Checksum = sha256.ComputeHash(stream);
                 }
             }
             catch (IOException ex)
